@@ -1,0 +1,8 @@
+using System;
+
+namespace Intuit.Spc.Esd.Client.BusinessLogic.Specific.Bits
+{
+    public class ElevatedBitsFileTransferor : MarshalByRefObject
+    {
+    }
+}

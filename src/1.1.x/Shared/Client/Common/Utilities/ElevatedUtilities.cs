@@ -1,0 +1,8 @@
+using System;
+
+namespace Intuit.Spc.Esd.Client.Common.Utilities
+{
+    public class ElevatedUtilities : MarshalByRefObject
+    {
+    }
+}
