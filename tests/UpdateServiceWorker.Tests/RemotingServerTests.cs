@@ -8,6 +8,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Security;
 using Xunit;
 
 using Intuit.Spc.Esd.Client.BusinessLogic.Specific.Bits;
@@ -113,7 +114,10 @@ namespace Intuit.Spc.Esd.WinClient.Ipc.Remoting
         static void Reach(Type type, string url)
         {
             // ToString runs on the server, so it fails when nothing serves the url
-            Assert.Equal(type.FullName, Activator.GetObject(type, url).ToString());
+            object lService = Activator.GetObject(type, url);
+            Assert.Equal(type.FullName, lService.ToString());
+            // the server takes no object reference (type filter level Low)
+            Assert.Throws<SecurityException>(() => lService.Equals(new MemoryStream()));
         }
     }
 }

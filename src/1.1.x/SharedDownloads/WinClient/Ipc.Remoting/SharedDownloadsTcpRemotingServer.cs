@@ -86,7 +86,7 @@ namespace Intuit.Spc.Esd.WinClient.Ipc.Remoting
             lProperties["name"] = "tcp_" + Guid.NewGuid().ToString();
 
             BinaryServerFormatterSinkProvider lServerTransportSink = new BinaryServerFormatterSinkProvider();
-            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Full;
+            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Low;
 
             // Create a TCP Server Channel specifying the port where it will listen.
             mTcpChannel = new TcpServerChannel(lProperties, lServerTransportSink);

@@ -51,7 +51,7 @@ namespace Intuit.Spc.Esd.WinClient.Ipc.Remoting
             lProperties["exclusiveAddressUse"] = false;
 
             BinaryServerFormatterSinkProvider lServerTransportSink = new BinaryServerFormatterSinkProvider();
-            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Full;
+            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Low;
 
             mIpcChannel = new IpcServerChannel(lProperties, lServerTransportSink);
             mLog.Debug("PortName =  " + NetworkUtilities.IpcPipeName);
