@@ -85,11 +85,11 @@ namespace Intuit.Spc.Esd.WinClient.Ipc.Remoting
             lProperties["exclusiveAddressUse"] = true; // set Exclusive use so that we get an exception if our port gets taken
             lProperties["name"] = "tcp_" + Guid.NewGuid().ToString();
 
-            BinaryServerFormatterSinkProvider lServerTransportSink = new BinaryServerFormatterSinkProvider();
-            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Low;
+            BinaryServerFormatterSinkProvider lServerFormatterSinkProvider = new BinaryServerFormatterSinkProvider();
+            lServerFormatterSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
             // Create a TCP Server Channel specifying the port where it will listen.
-            mTcpChannel = new TcpServerChannel(lProperties, lServerTransportSink);
+            mTcpChannel = new TcpServerChannel(lProperties, lServerFormatterSinkProvider);
 
             mLog.Debug("Registering TCP Channel " + mTcpChannel.ChannelName);
 

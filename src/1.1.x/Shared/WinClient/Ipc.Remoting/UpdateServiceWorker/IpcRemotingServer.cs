@@ -50,10 +50,10 @@ namespace Intuit.Spc.Esd.WinClient.Ipc.Remoting
             lProperties["typeFilterLevel"] = "Low";
             lProperties["exclusiveAddressUse"] = false;
 
-            BinaryServerFormatterSinkProvider lServerTransportSink = new BinaryServerFormatterSinkProvider();
-            lServerTransportSink.TypeFilterLevel = TypeFilterLevel.Low;
+            BinaryServerFormatterSinkProvider lServerFormatterSinkProvider = new BinaryServerFormatterSinkProvider();
+            lServerFormatterSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
-            mIpcChannel = new IpcServerChannel(lProperties, lServerTransportSink);
+            mIpcChannel = new IpcServerChannel(lProperties, lServerFormatterSinkProvider);
             mLog.Debug("PortName =  " + NetworkUtilities.IpcPipeName);
             mLog.Debug("Registering IPC Channel " + mIpcChannel.ChannelName);
 
